@@ -18,7 +18,7 @@ namespace RegistryCleaner.Scaners
         public UserMRULists(RegScannerMasterClass regScannerMasterClass) : base(regScannerMasterClass)
         {
             ScanPaths.Add(@"software\microsoft\windows\currentversion\explorer\comdlg32\openSaveMRU");
-            ScanPaths.Add(@"software\classes\local settings\software\microsoft\windows\shell\muicash");
+            ScanPaths.Add(@"software\classes\local settings\software\microsoft\windows\shell\muicache");
         }
 
         private List<string> ScanPaths

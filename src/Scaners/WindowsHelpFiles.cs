@@ -71,15 +71,11 @@ namespace RegistryCleaner.Scaners
                 // displayed path.
                 if (string.IsNullOrEmpty(name)) continue;
                 if (string.IsNullOrEmpty(str)) continue;
-                // An entry passes only if str, name and str combined with name all exist as files.
-                // Any one of them missing leads to a report.
-                if (HelpfulClass.FileExists(str))
-                {
-                    if (HelpfulClass.FileExists(name))
-                    {
-                        if (HelpfulClass.FileExists(Path.Combine(str, name))) continue;
-                    }
-                }
+                // An entry passes if str, name or str combined with name exists as a file; only when
+                // none does is it reported.
+                if (HelpfulClass.FileExists(str)) continue;
+                if (HelpfulClass.FileExists(name)) continue;
+                if (HelpfulClass.FileExists(Path.Combine(str, name))) continue;
                 var Result = _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsHelpFiles, ScanerValue,
                                                   RegErrorTypes.MissingFile, key.ToString(), name, name);
             }

@@ -60,18 +60,18 @@ namespace RegistryCleaner.Scaners
                 Logger.Log(@"Starting: " + ScanerValue);
                 foreach (var ScanPath in ScanPaths)
                 {
-                    // Each stored path is opened under Registry.LocalMachine.
-                    var key = Registry.LocalMachine.OpenSubKey(ScanPath);
+                    // Each stored path is a full key name, opened under its own hive.
+                    var key = _helpfulClass.OpenRegKey(ScanPath);
                     if (key == null) continue;
                     var SubKeyNames = key.GetSubKeyNames();
                     foreach (var SubKeyName in SubKeyNames)
                     {
                         RegScannerMasterClass.WaitWhilePause();
                         if (string.IsNullOrEmpty(SubKeyName)) continue;
-                        // Only subkeys named exactly .Current or .Default are checked, and the
-                        // comparison is case-sensitive.
-                        if (SubKeyName.CompareTo(".Current") != 0)
-                            if (SubKeyName.CompareTo(".Default") != 0) continue;
+                        // Only subkeys named .Current or .Default are checked, ignoring case as
+                        // registry key names do.
+                        if (string.Compare(SubKeyName, ".Current", StringComparison.OrdinalIgnoreCase) != 0)
+                            if (string.Compare(SubKeyName, ".Default", StringComparison.OrdinalIgnoreCase) != 0) continue;
                         var s = key.OpenSubKey(SubKeyName);
                         if (s == null) continue;
                         PathChanged(s);

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Threading;
+using Common;
 using Microsoft.Win32;
 using Xunit;
 
@@ -49,6 +51,36 @@ namespace RegistryCleaner.Tests
             recent.SetValue("1", Encoding.Unicode.GetBytes(Existing.TrimStart('/') + "\0"));
             recent.SetValue("MRUListEx", new byte[] { 0, 0 });
             Assert.Equal(new[] { openSave.Name + "|0", recent.Name + "|0" }, Scan());
+        }
+
+        [Fact]
+        public void SoundSchemeEntryWhoseFileIsMissingIsListed()
+        {
+            var current = UserKey(@"AppEvents\Schemes\Apps\.Default\SystemAsterisk\.Current");
+            current.SetValue("", Missing);
+            UserKey(@"AppEvents\Schemes\Apps\.Default\SystemAsterisk\.Default").SetValue("", Existing);
+            Assert.Equal(new[] { current.Name + "|" }, Scan());
+        }
+
+        [Fact]
+        public void HelpFileMissingFromItsFolderIsListed()
+        {
+            var key = Key(Registry.LocalMachine, @"software\microsoft\windows\currentversion\explorer\helpfiles");
+            key.SetValue("here.exe", Path.GetDirectoryName(Existing));
+            key.SetValue("gone.hlp", Path.GetDirectoryName(Existing));
+            Assert.Equal(new[] { key.Name + "|gone.hlp" }, Scan());
+        }
+
+        [Fact]
+        public void MuiCacheEntryWhoseFileIsMissingIsListedByItsFileName()
+        {
+            var key = UserKey(@"software\classes\local settings\software\microsoft\windows\shell\MuiCache");
+            var gone = Missing.Replace('/', '\\');
+            key.SetValue(gone, "Gone");
+            key.SetValue(Existing.Replace('/', '\\'), "Here");
+            key.SetValue("LangID", new byte[] { 9, 4 });
+            Assert.Equal(new[] { key.Name + "|" + gone }, Scan());
+            Assert.Equal("gone.exe", HelpfulClass.RegKeyErrors[0].DisplayName);
         }
 
         [Fact]
