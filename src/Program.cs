@@ -8,7 +8,9 @@ namespace RegistryCleaner
     /// </summary>
     internal static class Program
     {
-        private const string Commands = "Commands: scan, pause, resume, exit";
+        private const string Commands = "Commands: scan, clean, restore, pause, resume, exit";
+
+        private const string Busy = "Busy: an operation is running";
 
         private static void Main()
         {
@@ -26,6 +28,14 @@ namespace RegistryCleaner
                 }
                 Console.WriteLine("Errors found: " + HelpfulClass.RegKeyErrors.Count);
             };
+            master.CleaningStateChanged += IsOnWorkingState =>
+                Console.WriteLine(IsOnWorkingState ? "Cleaning started" : "Cleaning stopped");
+            master.CleaningRegKeyChanged += KeyPath => Console.WriteLine("  Cleaned: " + KeyPath);
+            master.CleaningComplited += () => Console.WriteLine("Cleaning complited");
+            master.RestoringStateChanged += IsOnWorkingState =>
+                Console.WriteLine(IsOnWorkingState ? "Restoring started" : "Restoring stopped");
+            master.RestoringRegKeyChanged += KeyPath => Console.WriteLine("  Restored: " + KeyPath);
+            master.RestoringComplited += () => Console.WriteLine("Restoring complited");
             Console.WriteLine(Commands);
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -34,7 +44,15 @@ namespace RegistryCleaner
                 if (command == "exit") break;
                 if (command == "scan")
                 {
-                    if (!master.StartScaning()) Console.WriteLine("Busy: an operation is running");
+                    if (!master.StartScaning()) Console.WriteLine(Busy);
+                }
+                else if (command == "clean")
+                {
+                    if (!master.StartCleaning()) Console.WriteLine(Busy);
+                }
+                else if (command == "restore")
+                {
+                    if (!master.StartRestoring()) Console.WriteLine(Busy);
                 }
                 else if (command == "pause") master.Pause();
                 else if (command == "resume") master.Resume();

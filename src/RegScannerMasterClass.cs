@@ -1,18 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Common;
+using Microsoft.Win32;
 using RegistryCleaner.Scaners;
 
 namespace RegistryCleaner
 {
     /// <summary>
-    /// Runs the scanners on a thread of its own and reports their progress through its events.
-    /// One operation runs at a time.
+    /// Scans, cleans and restores on a thread of its own and reports the progress through its
+    /// events. One operation runs at a time.
     /// </summary>
     public class RegScannerMasterClass
     {
         private readonly object _lock = new object();
         private readonly ManualResetEvent _resumed = new ManualResetEvent(true);
+        private readonly HelpfulClass _helpfulClass = new HelpfulClass();
+        private readonly List<RegKeyError> _cleanedRegKeyErrors = new List<RegKeyError>();
         private bool _isWorking;
 
         public event CleaningComplitedDelegate CleaningComplited;
@@ -32,6 +36,23 @@ namespace RegistryCleaner
         public bool StartScaning()
         {
             return StartOperation(Scan, () => { if (ScaningComplited != null) ScaningComplited(); });
+        }
+
+        /// <summary>
+        /// Deletes the listed values, keeping them for a restore; false, starting nothing, while an
+        /// operation runs.
+        /// </summary>
+        public bool StartCleaning()
+        {
+            return StartOperation(Clean, () => { if (CleaningComplited != null) CleaningComplited(); });
+        }
+
+        /// <summary>
+        /// Writes the cleaned values back; false, starting nothing, while an operation runs.
+        /// </summary>
+        public bool StartRestoring()
+        {
+            return StartOperation(Restore, () => { if (RestoringComplited != null) RestoringComplited(); });
         }
 
         public void Pause()
@@ -89,6 +110,45 @@ namespace RegistryCleaner
                 scanner.StartScaning();
             }
             if (ScaningStateChanged != null) ScaningStateChanged(false);
+        }
+
+        private void Clean()
+        {
+            if (CleaningStateChanged != null) CleaningStateChanged(true);
+            foreach (var error in HelpfulClass.RegKeyErrors.ToArray())
+            {
+                using (var key = _helpfulClass.OpenRegKey(error.KeyPath, true))
+                {
+                    // An error whose key or value is gone by now is passed over.
+                    var data = key == null
+                        ? null
+                        : key.GetValue(error.ValueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                    if (data == null) continue;
+                    error.Data = data;
+                    error.Kind = key.GetValueKind(error.ValueName);
+                    key.DeleteValue(error.ValueName);
+                }
+                HelpfulClass.RegKeyErrors.Remove(error);
+                _cleanedRegKeyErrors.Add(error);
+                if (CleaningRegKeyChanged != null) CleaningRegKeyChanged(error.KeyPath);
+            }
+            if (CleaningStateChanged != null) CleaningStateChanged(false);
+        }
+
+        private void Restore()
+        {
+            if (RestoringStateChanged != null) RestoringStateChanged(true);
+            foreach (var error in _cleanedRegKeyErrors)
+            {
+                using (var key = _helpfulClass.OpenRegKey(error.KeyPath, true))
+                {
+                    if (key == null) continue;
+                    key.SetValue(error.ValueName, error.Data, error.Kind);
+                }
+                if (RestoringRegKeyChanged != null) RestoringRegKeyChanged(error.KeyPath);
+            }
+            _cleanedRegKeyErrors.Clear();
+            if (RestoringStateChanged != null) RestoringStateChanged(false);
         }
     }
 }

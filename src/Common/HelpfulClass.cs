@@ -81,17 +81,17 @@ namespace Common
         }
 
         /// <summary>
-        /// Opens a key by its full name, or by a path relative to HKEY_LOCAL_MACHINE; null where it
-        /// does not exist.
+        /// Opens a key by its full name, or by a path relative to HKEY_LOCAL_MACHINE, writable where
+        /// asked; null where it does not exist.
         /// </summary>
-        public RegistryKey OpenRegKey(string path)
+        public RegistryKey OpenRegKey(string path, bool writable = false)
         {
             foreach (var hive in Hives)
             {
                 if (path.StartsWith(hive.Name + "\\", StringComparison.OrdinalIgnoreCase))
-                    return hive.OpenSubKey(path.Substring(hive.Name.Length + 1));
+                    return hive.OpenSubKey(path.Substring(hive.Name.Length + 1), writable);
             }
-            return Registry.LocalMachine.OpenSubKey(path);
+            return Registry.LocalMachine.OpenSubKey(path, writable);
         }
 
         /// <summary>

@@ -1,7 +1,10 @@
+using Microsoft.Win32;
+
 namespace Common
 {
     /// <summary>
-    /// One error that a scanner found: a registry value that points at a missing file.
+    /// One error that a scanner found: a registry value that points at a missing file. Cleaning keeps
+    /// the value's data and kind on it, for restoring.
     /// </summary>
     public sealed class RegKeyError
     {
@@ -11,6 +14,8 @@ namespace Common
         private readonly string _keyPath;
         private readonly string _valueName;
         private readonly string _displayName;
+        private object _data;
+        private RegistryValueKind _kind;
 
         public RegKeyError(ScanersEnum scaner, string scanerValue, RegErrorTypes errorType, string keyPath,
                            string valueName, string displayName)
@@ -51,6 +56,18 @@ namespace Common
         public string DisplayName
         {
             get { return _displayName; }
+        }
+
+        public object Data
+        {
+            get { return _data; }
+            set { _data = value; }
+        }
+
+        public RegistryValueKind Kind
+        {
+            get { return _kind; }
+            set { _kind = value; }
         }
     }
 }

@@ -54,6 +54,8 @@ namespace RegistryCleaner.Tests
                 // Subscribed after the test's own handlers, so that they have run when Run returns.
                 _done = new ManualResetEvent(false);
                 Master.ScaningComplited += () => _done.Set();
+                Master.CleaningComplited += () => _done.Set();
+                Master.RestoringComplited += () => _done.Set();
             }
             _done.Reset();
             Assert.True(start());

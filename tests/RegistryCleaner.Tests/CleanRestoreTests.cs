@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Common;
+using Microsoft.Win32;
+using Xunit;
+
+namespace RegistryCleaner.Tests
+{
+    public class CleanRestoreTests : RegistryTest
+    {
+        private const string RunKey = @"software\microsoft\windows\currentversion\run";
+
+        // Under Mono, closing any handle of a key, as the scanners and the master do, ends the others.
+        private static RegistryKey RunKeyNow
+        {
+            get { return Registry.LocalMachine.OpenSubKey(RunKey); }
+        }
+
+        [Fact]
+        public void CleanDeletesTheListedValuesAndRestorePutsThemBackWithTheirKinds()
+        {
+            Environment.SetEnvironmentVariable("REGISTRYCLEANER_TEST", "/nowhere");
+            var key = Key(Registry.LocalMachine, RunKey);
+            key.SetValue("Here", Existing);
+            key.SetValue("String", Missing);
+            key.SetValue("Expand", @"%REGISTRYCLEANER_TEST%\gone.exe", RegistryValueKind.ExpandString);
+            key.SetValue("Dword", 7, RegistryValueKind.DWord);
+            key.SetValue("Binary", new byte[] { 1, 2 }, RegistryValueKind.Binary);
+            var cleaned = new List<string>();
+            Master.CleaningRegKeyChanged += path => cleaned.Add(path);
+            Assert.Equal(4, Scan().Length);
+            Run(Master.StartCleaning);
+            Assert.Equal(Enumerable.Repeat(key.Name, 4), cleaned);
+            Assert.Equal(new[] { "Here" }, RunKeyNow.GetValueNames());
+            Assert.Empty(HelpfulClass.RegKeyErrors);
+            Run(Master.StartRestoring);
+            key = RunKeyNow;
+            Assert.Equal(Missing, key.GetValue("String"));
+            Assert.Equal(RegistryValueKind.String, key.GetValueKind("String"));
+            Assert.Equal(@"%REGISTRYCLEANER_TEST%\gone.exe",
+                         key.GetValue("Expand", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            Assert.Equal(RegistryValueKind.ExpandString, key.GetValueKind("Expand"));
+            Assert.Equal(7, key.GetValue("Dword"));
+            Assert.Equal(RegistryValueKind.DWord, key.GetValueKind("Dword"));
+            Assert.Equal(new byte[] { 1, 2 }, key.GetValue("Binary"));
+            Assert.Equal(RegistryValueKind.Binary, key.GetValueKind("Binary"));
+        }
+
+        [Fact]
+        public void CleanPassesOverAValueGoneSinceTheScanAndRestoreThenChangesNothing()
+        {
+            var key = Key(Registry.LocalMachine, RunKey);
+            key.SetValue("Gone", Missing);
+            var events = new List<string>();
+            Master.CleaningRegKeyChanged += path => events.Add("cleaned " + path);
+            Master.RestoringStateChanged += working => events.Add("restoring " + working);
+            Master.RestoringRegKeyChanged += path => events.Add("restored " + path);
+            Scan();
+            Registry.LocalMachine.OpenSubKey(RunKey, true).DeleteValue("Gone");
+            Run(Master.StartCleaning);
+            Assert.Single(HelpfulClass.RegKeyErrors);
+            Run(Master.StartRestoring);
+            Assert.Empty(RunKeyNow.GetValueNames());
+            Assert.Equal(new[] { "restoring True", "restoring False" }, events);
+        }
+    }
+}
