@@ -31,11 +31,11 @@ namespace RegistryCleaner
             master.CleaningStateChanged += IsOnWorkingState =>
                 Console.WriteLine(IsOnWorkingState ? "Cleaning started" : "Cleaning stopped");
             master.CleaningRegKeyChanged += KeyPath => Console.WriteLine("  Cleaned: " + KeyPath);
-            master.CleaningComplited += () => Console.WriteLine("Cleaning complited");
+            master.CleaningComplited += () => Console.WriteLine("Cleaning completed");
             master.RestoringStateChanged += IsOnWorkingState =>
                 Console.WriteLine(IsOnWorkingState ? "Restoring started" : "Restoring stopped");
             master.RestoringRegKeyChanged += KeyPath => Console.WriteLine("  Restored: " + KeyPath);
-            master.RestoringComplited += () => Console.WriteLine("Restoring complited");
+            master.RestoringComplited += () => Console.WriteLine("Restoring completed");
             Console.WriteLine(Commands);
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -9,8 +9,6 @@ namespace RegistryCleaner.Tests
 {
     public class CleanRestoreTests : RegistryTest
     {
-        private const string RunKey = @"software\microsoft\windows\currentversion\run";
-
         // Under Mono, closing any handle of a key, as the scanners and the master do, ends the others.
         private static RegistryKey RunKeyNow
         {

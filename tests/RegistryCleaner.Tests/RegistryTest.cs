@@ -18,6 +18,7 @@ namespace RegistryCleaner.Tests
     public abstract class RegistryTest : IDisposable
     {
         protected const string User = "s-1-5-21-1000";
+        protected const string RunKey = @"software\microsoft\windows\currentversion\run";
         protected readonly RegScannerMasterClass Master = new RegScannerMasterClass();
         protected readonly string Existing;
         protected readonly string Missing;

@@ -10,8 +10,6 @@ namespace RegistryCleaner.Tests
 {
     public class ScanTests : RegistryTest
     {
-        private const string RunKey = @"software\microsoft\windows\currentversion\run";
-
         [Fact]
         public void StartupEntryWhoseFileIsMissingIsListed()
         {
