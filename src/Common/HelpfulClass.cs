@@ -43,17 +43,20 @@ namespace Common
 
         /// <summary>
         /// Splits a command line into its file and arguments: a quoted file runs to its closing
-        /// quote, an unquoted one to the first space. Returns whether that file exists.
+        /// quote, an unquoted one to the first space or comma (Userinit lists its files so). Returns
+        /// false only where that file is a full path that exists neither as a file nor as a folder:
+        /// a bare name is looked up by Windows, and a setting names no file.
         /// </summary>
         public static bool GetPathAndArgs(string command, out string filePath, out string arguments)
         {
             var text = command.Trim();
             var quoted = text.StartsWith("\"");
-            var end = quoted ? text.IndexOf('"', 1) : text.IndexOf(' ');
+            var end = quoted ? text.IndexOf('"', 1) : text.IndexOfAny(new[] { ' ', ',' });
             if (end < 0) end = text.Length;
             filePath = quoted ? text.Substring(1, end - 1) : text.Substring(0, end);
             arguments = end < text.Length ? text.Substring(end + 1).Trim() : string.Empty;
-            return FileExists(filePath);
+            var path = Environment.ExpandEnvironmentVariables(filePath);
+            return !Path.IsPathRooted(path) || File.Exists(path) || Directory.Exists(path);
         }
 
         public static string GetSpecialFolderPath(CSIDL folder)

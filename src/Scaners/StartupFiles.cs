@@ -111,17 +111,14 @@ namespace RegistryCleaner.Scaners
                 try
                 {
                     var str = (key_Startup.GetValue(name) as string);
-                    // An empty or non-string value, such as REG_DWORD or binary, is reported as a
-                    // missing file without checking the disk.
-                    if (string.IsNullOrEmpty(str))
-                    {
-                        var AddResualt = _helpfulClass.AddNewRegKeyError(ScanersEnum.StartupFiles, ScanerValue, RegErrorTypes.MissingFile, key_Startup.ToString(), name, name);
-                        continue;
-                    }
+                    // An empty or non-string value, such as REG_DWORD or binary, names no file and
+                    // is skipped.
+                    if (string.IsNullOrEmpty(str)) continue;
                     PathChanged(key_Startup, name);
                     // If the raw string is not a file, it is split into path and arguments. It is
                     // reported only when GetPathAndArgs returns false, so a command with quoted
-                    // arguments whose path exists is not flagged.
+                    // arguments whose path exists, a folder, and a setting or bare name that is no
+                    // full path are not flagged.
                     if (!HelpfulClass.FileExists(str))
                     {
                         string FilePath;

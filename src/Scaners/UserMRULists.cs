@@ -87,6 +87,7 @@ namespace RegistryCleaner.Scaners
                                                            name, name);
                             }
                         }
+                        MUICache_key.Close();
                     }
                     catch (Exception)
                     {
@@ -111,8 +112,8 @@ namespace RegistryCleaner.Scaners
                 {
                     var ini = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
                     var RecentDocs_key = _helpfulClass.OpenRegKey(key);
-                    // A null key returns false at once and skips any remaining users.
-                    if (RecentDocs_key == null) return false;
+                    // A user without the key is passed over, and the other users are scanned.
+                    if (RecentDocs_key == null) continue;
                     var SubKeyNames = RecentDocs_key.GetSubKeyNames();
                     foreach (var SubKeyName in SubKeyNames)
                     {
@@ -139,7 +140,9 @@ namespace RegistryCleaner.Scaners
                                                      sub_key.ToString(), name, str);
                             }
                         }
+                        sub_key.Close();
                     }
+                    RecentDocs_key.Close();
                 }
                 catch (Exception)
                 {
@@ -163,8 +166,8 @@ namespace RegistryCleaner.Scaners
                 try
                 {
                     var OpenSavePidlMRU_key = _helpfulClass.OpenRegKey(key);
-                    // As in clearExplorerDocs, a null key ends the whole pass with false.
-                    if (OpenSavePidlMRU_key == null) return false;
+                    // A user without the key is passed over, and the other users are scanned.
+                    if (OpenSavePidlMRU_key == null) continue;
                     var SubKeyNames = OpenSavePidlMRU_key.GetSubKeyNames();
                     foreach (var SubKeyName in SubKeyNames)
                     {
@@ -179,7 +182,9 @@ namespace RegistryCleaner.Scaners
                             var Result = _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
                                                           RegErrorTypes.MissingFile, sub_key.Name, name, name);
                         }
+                        sub_key.Close();
                     }
+                    OpenSavePidlMRU_key.Close();
                 }
                 catch (Exception)
                 {

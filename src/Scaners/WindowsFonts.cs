@@ -79,6 +79,7 @@ namespace RegistryCleaner.Scaners
                                                       name);
                 }
             }
+            key_Fonts.Close();
             return true;
         }
     }

@@ -79,6 +79,7 @@ namespace RegistryCleaner.Scaners
                 var Result = _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsHelpFiles, ScanerValue,
                                                   RegErrorTypes.MissingFile, key.ToString(), name, name);
             }
+            key.Close();
             return true;
         }
     }

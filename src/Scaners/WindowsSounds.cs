@@ -26,6 +26,7 @@ namespace RegistryCleaner.Scaners
 
                 if (key == null) continue;
                 CreateScanPathes(key);
+                key.Close();
             }
         }
 
@@ -50,6 +51,7 @@ namespace RegistryCleaner.Scaners
                 var key = parrent.OpenSubKey(SubKeyName);
                 if (key == null) continue;
                 CreateScanPathes(key);
+                key.Close();
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Common;
 using Microsoft.Win32;
 using Xunit;
@@ -15,6 +14,13 @@ namespace RegistryCleaner.Tests
             get { return Registry.LocalMachine.OpenSubKey(RunKey); }
         }
 
+        private const string HistoryKey = @"software\microsoft\windows\currentversion\explorer\comdlg32\OpenSavePidlMRU\txt";
+
+        private static RegistryKey HistoryNow
+        {
+            get { return Registry.Users.OpenSubKey(User + "\\" + HistoryKey); }
+        }
+
         [Fact]
         public void CleanDeletesTheListedValuesAndRestorePutsThemBackWithTheirKinds()
         {
@@ -23,14 +29,15 @@ namespace RegistryCleaner.Tests
             key.SetValue("Here", Existing);
             key.SetValue("String", Missing);
             key.SetValue("Expand", @"%REGISTRYCLEANER_TEST%\gone.exe", RegistryValueKind.ExpandString);
-            key.SetValue("Dword", 7, RegistryValueKind.DWord);
-            key.SetValue("Binary", new byte[] { 1, 2 }, RegistryValueKind.Binary);
+            var history = UserKey(HistoryKey);
+            history.SetValue("0", new byte[] { 1, 2 });
             var cleaned = new List<string>();
             Master.CleaningRegKeyChanged += path => cleaned.Add(path);
-            Assert.Equal(4, Scan().Length);
+            Assert.Equal(3, Scan().Length);
             Run(Master.StartCleaning);
-            Assert.Equal(Enumerable.Repeat(key.Name, 4), cleaned);
+            Assert.Equal(new[] { key.Name, key.Name, history.Name }, cleaned);
             Assert.Equal(new[] { "Here" }, RunKeyNow.GetValueNames());
+            Assert.Empty(HistoryNow.GetValueNames());
             Assert.Empty(HelpfulClass.RegKeyErrors);
             Run(Master.StartRestoring);
             key = RunKeyNow;
@@ -39,10 +46,8 @@ namespace RegistryCleaner.Tests
             Assert.Equal(@"%REGISTRYCLEANER_TEST%\gone.exe",
                          key.GetValue("Expand", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
             Assert.Equal(RegistryValueKind.ExpandString, key.GetValueKind("Expand"));
-            Assert.Equal(7, key.GetValue("Dword"));
-            Assert.Equal(RegistryValueKind.DWord, key.GetValueKind("Dword"));
-            Assert.Equal(new byte[] { 1, 2 }, key.GetValue("Binary"));
-            Assert.Equal(RegistryValueKind.Binary, key.GetValueKind("Binary"));
+            Assert.Equal(new byte[] { 1, 2 }, HistoryNow.GetValue("0"));
+            Assert.Equal(RegistryValueKind.Binary, HistoryNow.GetValueKind("0"));
         }
 
         [Fact]

@@ -11,12 +11,17 @@ namespace RegistryCleaner.Tests
     public class ScanTests : RegistryTest
     {
         [Fact]
-        public void StartupEntryWhoseFileIsMissingIsListed()
+        public void StartupEntryWhoseFileIsMissingIsListedButNoSettingNameOrFolder()
         {
             var key = Key(Registry.LocalMachine, RunKey);
             key.SetValue("Gone", Missing);
             key.SetValue("Here", Existing);
             key.SetValue("Quoted", "\"" + Existing + "\" /arg");
+            var winlogon = Key(Registry.LocalMachine, @"software\microsoft\windows nt\currentversion\winlogon");
+            winlogon.SetValue("AutoRestartShell", 1, RegistryValueKind.DWord);
+            winlogon.SetValue("Shell", "explorer.exe");
+            winlogon.SetValue("Userinit", Existing + ",");
+            winlogon.SetValue("Folder", Path.GetDirectoryName(Existing));
             Assert.Equal(new[] { key.Name + "|Gone" }, Scan());
         }
 
