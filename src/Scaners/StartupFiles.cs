@@ -110,7 +110,7 @@ namespace RegistryCleaner.Scaners
                 RegScannerMasterClass.WaitWhilePause();
                 try
                 {
-                    var str = (key_Startup.GetValue(name) as string);
+                    var str = key_Startup.GetValue(name) as string;
                     // An empty or non-string value, such as REG_DWORD or binary, names no file and
                     // is skipped.
                     if (string.IsNullOrEmpty(str)) continue;
@@ -123,10 +123,9 @@ namespace RegistryCleaner.Scaners
                     {
                         string FilePath;
                         string Arguments;
-                        var Result = HelpfulClass.GetPathAndArgs(str, out FilePath, out Arguments);
-                        if (!Result)
+                        if (!HelpfulClass.GetPathAndArgs(str, out FilePath, out Arguments))
                         {
-                            var Resualt = _helpfulClass.AddNewRegKeyError(ScanersEnum.StartupFiles, ScanerValue, RegErrorTypes.MissingFile, key_Startup.ToString(), name, name);
+                            _helpfulClass.AddNewRegKeyError(ScanersEnum.StartupFiles, ScanerValue, RegErrorTypes.MissingFile, key_Startup.ToString(), name, name);
                         }
                     }
                 }

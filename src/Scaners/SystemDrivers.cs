@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Security;
 using Common;
 using Microsoft.Win32;
 
@@ -39,7 +38,7 @@ namespace RegistryCleaner.Scaners
                 try
                 {
                     // Unlike StartupFiles, a SecurityException here also makes the result false.
-                    result &=  ScanMissingDrivers(_helpfulClass.OpenRegKey(ScanPath));
+                    result &= ScanMissingDrivers(_helpfulClass.OpenRegKey(ScanPath));
                 }
                 catch (Exception)
                 {
@@ -59,15 +58,15 @@ namespace RegistryCleaner.Scaners
                 RegScannerMasterClass.WaitWhilePause();
                 // The unnamed default value is skipped.
                 if (string.IsNullOrEmpty(name)) continue;
-                var str = (key_Driver.GetValue(name) as string);
+                var str = key_Driver.GetValue(name) as string;
                 PathChanged(key_Driver, name);
                 // PathChanged fires before this check, so progress is reported even for non-string
                 // values that are then skipped.
                 if (string.IsNullOrEmpty(str)) continue;
                 if (!HelpfulClass.FileExists(str))
                 {
-                    var Resualt = _helpfulClass.AddNewRegKeyError(ScanersEnum.SystemDrivers, ScanerValue,
-                                                     RegErrorTypes.MissingFile, key_Driver.ToString(), name, name);
+                    _helpfulClass.AddNewRegKeyError(ScanersEnum.SystemDrivers, ScanerValue,
+                                                    RegErrorTypes.MissingFile, key_Driver.ToString(), name, name);
                 }
             }
             key_Driver.Close();

@@ -76,15 +76,15 @@ namespace RegistryCleaner.Scaners
                             // backslash is shown in full.
                             if (Resualt2 > 0)
                             {
-                                var Resualt = _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
-                                                           RegErrorTypes.MissingFile, MUICache_key.ToString(),
-                                                           name, name.Substring(Resualt2 + 1));
+                                _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
+                                                                RegErrorTypes.MissingFile, MUICache_key.ToString(),
+                                                                name, name.Substring(Resualt2 + 1));
                             }
                             else
                             {
-                                var Resualt = _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
-                                                           RegErrorTypes.MissingFile, MUICache_key.ToString(),
-                                                           name, name);
+                                _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
+                                                                RegErrorTypes.MissingFile, MUICache_key.ToString(),
+                                                                name, name);
                             }
                         }
                         MUICache_key.Close();
@@ -134,10 +134,9 @@ namespace RegistryCleaner.Scaners
                                 // The extracted name is checked relative to the current process
                                 // user's Recent folder, for every user key.
                                 if (HelpfulClass.FileExists(string.Format(@"{0}\{1}", ini, str))) continue;
-                                var Result =
-                                    _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
-                                                     RegErrorTypes.MissingFile,
-                                                     sub_key.ToString(), name, str);
+                                _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
+                                                                RegErrorTypes.MissingFile,
+                                                                sub_key.ToString(), name, str);
                             }
                         }
                         sub_key.Close();
@@ -179,8 +178,8 @@ namespace RegistryCleaner.Scaners
                         {
                             RegScannerMasterClass.WaitWhilePause();
                             PathChanged(sub_key, name);
-                            var Result = _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
-                                                          RegErrorTypes.MissingFile, sub_key.Name, name, name);
+                            _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
+                                                            RegErrorTypes.MissingFile, sub_key.Name, name, name);
                         }
                         sub_key.Close();
                     }

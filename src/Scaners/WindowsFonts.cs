@@ -61,7 +61,7 @@ namespace RegistryCleaner.Scaners
             var systemfonts = HelpfulClass.GetSpecialFolderPath(CSIDL.Fonts);
             // Without the Fonts folder path, relative font names cannot be resolved, so the scan
             // gives up.
-            if (string.IsNullOrEmpty((systemfonts))) return false;
+            if (string.IsNullOrEmpty(systemfonts)) return false;
             var names = key_Fonts.GetValueNames();
             foreach (var name in names)
             {
@@ -71,13 +71,11 @@ namespace RegistryCleaner.Scaners
                 if (string.IsNullOrEmpty(str)) continue;
                 if (HelpfulClass.FileExists(str)) continue;
                 // Bare file names such as "arial.ttf" are resolved against the Fonts folder. The
-                // block below is reached only when both checks fail.
+                // error below is added only when both checks fail.
                 if (File.Exists(string.Format("{0}\\{1}", systemfonts, str))) continue;
-                {
-                    var Result = _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsFonts, ScanerValue,
-                                                      RegErrorTypes.MissingFile, key_Fonts.ToString(), name,
-                                                      name);
-                }
+                _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsFonts, ScanerValue,
+                                                RegErrorTypes.MissingFile, key_Fonts.ToString(), name,
+                                                name);
             }
             key_Fonts.Close();
             return true;

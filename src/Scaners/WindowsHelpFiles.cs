@@ -76,8 +76,8 @@ namespace RegistryCleaner.Scaners
                 if (HelpfulClass.FileExists(str)) continue;
                 if (HelpfulClass.FileExists(name)) continue;
                 if (HelpfulClass.FileExists(Path.Combine(str, name))) continue;
-                var Result = _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsHelpFiles, ScanerValue,
-                                                  RegErrorTypes.MissingFile, key.ToString(), name, name);
+                _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsHelpFiles, ScanerValue,
+                                                RegErrorTypes.MissingFile, key.ToString(), name, name);
             }
             key.Close();
             return true;

@@ -81,8 +81,8 @@ namespace RegistryCleaner.Scaners
                         var Path = s.GetValue("") as string;
                         if (string.IsNullOrEmpty(Path)) continue;
                         if (HelpfulClass.FileExists(Path)) continue;
-                        var Result = _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsSounds, ScanerValue,
-                                                      RegErrorTypes.MissingFile, s.ToString(), @"SoundPath");
+                        _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsSounds, ScanerValue,
+                                                        RegErrorTypes.MissingFile, s.ToString(), @"SoundPath");
                     }
                     key.Close();
                 }
