@@ -37,14 +37,14 @@ namespace RegistryCleaner.Scaners
             Logger.Log(@"Starting: " + ScanerValue);
             // The three passes are chained with &=, so every pass always runs even after an
             // earlier one fails.
-            result &= clearMUICash();
-            result &= clearOpenSaveMRU();
-            result &= clearExplorerDocs();
+            result &= ScanMUICache();
+            result &= ScanOpenSaveMRU();
+            result &= ScanExplorerDocs();
             Logger.Log(@"Finished: " + ScanerValue);
             return result;
         }
 
-        public bool clearMUICash()
+        public bool ScanMUICache()
         {
             // Both ScanPaths entries are treated as MUI cache locations and expanded per user.
             foreach (var ScanPath in ScanPaths)
@@ -70,15 +70,15 @@ namespace RegistryCleaner.Scaners
                             if (name.Contains(".\\system32")) continue;
                             if (name.Contains(".\\System")) continue;
                             if (HelpfulClass.FileExists(name)) continue;
-                            var Resualt2 = name.LastIndexOf("\\");
+                            var lastBackslash = name.LastIndexOf("\\");
                             // The displayed name is the part after the last backslash. For
                             // example, "C:\x\a.exe" is shown as "a.exe", and a name with no
                             // backslash is shown in full.
-                            if (Resualt2 > 0)
+                            if (lastBackslash > 0)
                             {
                                 _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
                                                                 RegErrorTypes.MissingFile, MUICache_key.ToString(),
-                                                                name, name.Substring(Resualt2 + 1));
+                                                                name, name.Substring(lastBackslash + 1));
                             }
                             else
                             {
@@ -100,7 +100,7 @@ namespace RegistryCleaner.Scaners
             return true;
         }
 
-        public bool clearExplorerDocs()
+        public bool ScanExplorerDocs()
         {
             var returnValue = true;
             const string ScanPath =
@@ -110,7 +110,7 @@ namespace RegistryCleaner.Scaners
             {
                 try
                 {
-                    var ini = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
+                    var recentFolder = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
                     var RecentDocs_key = _helpfulClass.OpenRegKey(key);
                     // A user without the key is passed over, and the other users are scanned.
                     if (RecentDocs_key == null) continue;
@@ -133,7 +133,7 @@ namespace RegistryCleaner.Scaners
                                 if (string.IsNullOrEmpty(str)) continue;
                                 // The extracted name is checked relative to the current process
                                 // user's Recent folder, for every user key.
-                                if (HelpfulClass.FileExists(string.Format(@"{0}\{1}", ini, str))) continue;
+                                if (HelpfulClass.FileExists(string.Format(@"{0}\{1}", recentFolder, str))) continue;
                                 _helpfulClass.AddNewRegKeyError(ScanersEnum.UserMRULists, ScanerValue,
                                                                 RegErrorTypes.MissingFile,
                                                                 sub_key.ToString(), name, str);
@@ -154,7 +154,7 @@ namespace RegistryCleaner.Scaners
         /// <summary>
         /// Every value under each subkey is reported without any file check.
         /// </summary>
-        public bool clearOpenSaveMRU()
+        public bool ScanOpenSaveMRU()
         {
             var returnValue = true;
             const string ScanPath =

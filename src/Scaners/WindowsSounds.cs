@@ -74,15 +74,15 @@ namespace RegistryCleaner.Scaners
                         // registry key names do.
                         if (string.Compare(SubKeyName, ".Current", StringComparison.OrdinalIgnoreCase) != 0)
                             if (string.Compare(SubKeyName, ".Default", StringComparison.OrdinalIgnoreCase) != 0) continue;
-                        var s = key.OpenSubKey(SubKeyName);
-                        if (s == null) continue;
-                        PathChanged(s);
+                        var soundKey = key.OpenSubKey(SubKeyName);
+                        if (soundKey == null) continue;
+                        PathChanged(soundKey);
                         // The sound file path is taken from the unnamed default value.
-                        var Path = s.GetValue("") as string;
+                        var Path = soundKey.GetValue("") as string;
                         if (string.IsNullOrEmpty(Path)) continue;
                         if (HelpfulClass.FileExists(Path)) continue;
                         _helpfulClass.AddNewRegKeyError(ScanersEnum.WindowsSounds, ScanerValue,
-                                                        RegErrorTypes.MissingFile, s.ToString(), @"SoundPath");
+                                                        RegErrorTypes.MissingFile, soundKey.ToString(), @"SoundPath");
                     }
                     key.Close();
                 }
